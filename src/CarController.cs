@@ -96,7 +96,7 @@ public class CarController : MonoBehaviour, IPunObservable
 
     // The target lean is steer * 30 degrees, for example 30 at full steer. The lean rate grows
     // with speed, clamped to 0..10, so a stopped car keeps its lean.
-    float pilotBodyRotationZ = Mathf.LerpAngle(pilotBody.rotation.z, steer * 30, Time.deltaTime * Mathf.Clamp(speed, 0, 10));
+    float pilotBodyRotationZ = Mathf.LerpAngle(pilotBody.localEulerAngles.z, steer * 30, Time.deltaTime * Mathf.Clamp(speed, 0, 10));
     pilotBody.localEulerAngles = new Vector3(0, 0, pilotBodyRotationZ);
   }
 

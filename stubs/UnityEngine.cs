@@ -396,6 +396,7 @@ namespace UnityEngine
     public static float deltaTime { get; internal set; }
     public static float unscaledDeltaTime { get; internal set; }
     public static float time { get; internal set; }
+    public static int frameCount { get; internal set; }
     public static float timeScale = 1f;
   }
 
@@ -506,6 +507,7 @@ namespace UnityEngine
 
     public static void RunFrame(float deltaTime)
     {
+      Time.frameCount++;
       Time.unscaledDeltaTime = deltaTime;
       Time.deltaTime = deltaTime * Time.timeScale;
       Time.time += Time.deltaTime;
