@@ -10,11 +10,18 @@ public class MiniAvatar : MonoBehaviour
     public Image imageAvatarMoustache;
     public Image imageAvatarFace;
 
+    public static MiniAvatar instance;
+
     /// <summary>
     /// Read through the singleton on every access, so each refresh picks up the current saved
     /// choices rather than a copy taken at startup.
     /// </summary>
     public PlayerData playerData { get { return UnitySingleton<PlayerDataManager>.instance.playerData; } }
+
+    void Awake()
+    {
+        instance = this;
+    }
 
 	// Use this for initialization
 	void Start ()

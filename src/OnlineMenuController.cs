@@ -37,8 +37,8 @@ public class OnlineMenuController : MenuController
     public TextMeshProUGUI textLobbyName;
     public Button buttonStartEvent;
 
-    private Color selectedPageColor = Utils.ConvertColor(132, 30, 16, 255);
-    private Color deSelectedPageColor = Utils.ConvertColor(210, 75, 53, 255);
+    private Color selectedPageColor = GlowButton.ConvertColor(132, 30, 16, 255);
+    private Color deSelectedPageColor = GlowButton.ConvertColor(210, 75, 53, 255);
     private RacerLineOnlineUI[] racerLinesOnlineUI;
     private OnlineEventUI[] onlineEventsUI;
     private OnlineEventUI selectedEventUI;
@@ -78,7 +78,7 @@ public class OnlineMenuController : MenuController
         }
 
         //make sure mini avatar controller is active
-        MiniAvatarController.instance.gameObject.SetActive(true);
+        MiniAvatar.instance.gameObject.SetActive(true);
 
         ConnectToPhoton();
     }
@@ -148,7 +148,7 @@ public class OnlineMenuController : MenuController
         EventSystem.current.firstSelectedGameObject = selectedEventUI.gameObject;
 
         //make sure mini avatar controller is active
-        MiniAvatarController.instance.gameObject.SetActive(true);
+        MiniAvatar.instance.gameObject.SetActive(true);
     }
 
     private void OnReceivedRoomListUpdate_Online()
@@ -474,7 +474,7 @@ public class OnlineMenuController : MenuController
         //hide mini avatar
         if (isShow)
         {
-            MiniAvatarController.instance.gameObject.SetActive(false);
+            MiniAvatar.instance.gameObject.SetActive(false);
         }
     }
 
@@ -496,7 +496,7 @@ public class OnlineMenuController : MenuController
         } else
         {
             //make sure mini avatar controller is active
-            MiniAvatarController.instance.gameObject.SetActive(true);
+            MiniAvatar.instance.gameObject.SetActive(true);
         }
     }
 

@@ -108,6 +108,7 @@ namespace UnityEngine
 
     public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
     public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
 
     public void SendMessage(string methodName, object value)
     {
@@ -373,6 +374,7 @@ namespace UnityEngine
     public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
     public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
     public static int Max(int a, int b) { return Math.Max(a, b); }
+    public static float Max(float a, float b) { return Math.Max(a, b); }
     public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
     public static float Repeat(float t, float length) { return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
 

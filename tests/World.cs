@@ -4,7 +4,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>A new, empty world for each test, as a freshly loaded game would be.</summary>
+/// <summary>A new, empty world for each test, as a freshly started game would be.</summary>
 public abstract class World
 {
   protected World()
@@ -12,15 +12,4 @@ public abstract class World
     Host.Reset();
     Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
   }
-
-  /// <summary>A new object under the parent, so that it wakes only when that parent is active.</summary>
-  protected static GameObject Make(string name, Transform parent = null, bool active = true)
-  {
-    GameObject gameObject = new GameObject(name);
-    gameObject.SetActive(active);
-    gameObject.transform.SetParent(parent);
-    return gameObject;
-  }
-
-  protected static Sprite MakeSprite(string name) { return new Sprite { name = name }; }
 }
