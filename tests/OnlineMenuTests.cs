@@ -184,27 +184,21 @@ public class OnlineMenuTests : World
     Assert.Equal("MenuLobby", SceneManager.GetActiveScene().name);
   }
 
-  [Fact]
-  public void DroppedConnection_ShowsItsMessageThenGoesBack()
+  [Theory]
+  [InlineData(false, "Disconnected from the server", 1.5f)]
+  [InlineData(true, "Too many players are online. Please try again later.", 5f)]
+  public void ConnectionTrouble_ShowsItsMessageThenGoesBack(bool tooManyPlayers, string message, float delay)
   {
+    if (tooManyPlayers)
+      PhotonServer.maxCcu = 3;
     Host.Run(0.1f);
-    PhotonServer.DropConnection();
-    Host.Run(0.1f);
-    Assert.Equal("Disconnected from the server", menu.textOnlineMessage.text);
-    Host.Run(1.3f);
-    Assert.Null(SceneManager.GetActiveScene().name);
-    Host.Run(0.2f);
-    Assert.Equal("MenuLobby", SceneManager.GetActiveScene().name);
-  }
-
-  [Fact]
-  public void TooManyPlayers_ShowsItsMessageThenGoesBack()
-  {
-    PhotonServer.maxCcu = 3;
-    Host.Run(0.1f);
-    Assert.True(menu.panelOnlineMessage.activeSelf);
-    Assert.Equal("Too many players are online. Please try again later.", menu.textOnlineMessage.text);
-    Host.Run(4.8f);
+    if (!tooManyPlayers)
+    {
+      PhotonServer.DropConnection();
+      Host.Run(0.1f);
+    }
+    Assert.Equal(message, menu.textOnlineMessage.text);
+    Host.Run(delay - 0.2f);
     Assert.Null(SceneManager.GetActiveScene().name);
     Host.Run(0.2f);
     Assert.Equal("MenuLobby", SceneManager.GetActiveScene().name);

@@ -47,15 +47,19 @@ public class SteamTests : World
   }
 
   [Theory]
-  [InlineData(typeof(RemoteStorageFileShareResult_t))]
-  [InlineData(typeof(LeaderboardScoreUploaded_t))]
-  [InlineData(null)]
-  public void UploadScore_ReportsEachFailure(Type failingCall)
+  [InlineData("share")]
+  [InlineData("upload")]
+  [InlineData("board")]
+  [InlineData("client")]
+  public void UploadScore_ReportsEachFailure(string failure)
   {
-    if (failingCall != null)
-      SteamStandIn.ioFailures.Add(failingCall);
-    else
+    if (failure == "share")
+      SteamStandIn.ioFailures.Add(typeof(RemoteStorageFileShareResult_t));
+    if (failure == "upload")
+      SteamStandIn.ioFailures.Add(typeof(LeaderboardScoreUploaded_t));
+    if (failure == "board")
       board.name = "Removed";
+    SteamStandIn.clientRunning = failure != "client";
     Assert.False(Upload(900));
     Assert.Empty(board.entries);
     Host.Run(10f);
