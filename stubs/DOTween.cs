@@ -3,7 +3,6 @@
 // first run, loop, and call OnComplete when they end; Kill stops one without completing it.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -155,11 +154,7 @@ namespace DG.Tweening
       get
       {
         if (!runner)
-        {
-          GameObject gameObject = new GameObject("[DOTween]");
-          UnityEngine.Object.DontDestroyOnLoad(gameObject);
-          runner = gameObject.AddComponent<TweenRunner>();
-        }
+          runner = Host.MakeKept<TweenRunner>("[DOTween]");
         return runner;
       }
     }

@@ -180,11 +180,7 @@ public static class PhotonNetwork
     get
     {
       if (!handler)
-      {
-        GameObject gameObject = new GameObject("PhotonMono");
-        UnityEngine.Object.DontDestroyOnLoad(gameObject);
-        handler = gameObject.AddComponent<PhotonHandler>();
-      }
+        handler = Host.MakeKept<PhotonHandler>("PhotonMono");
       return handler;
     }
   }

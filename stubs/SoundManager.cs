@@ -15,11 +15,7 @@ public static class SoundManager
     get
     {
       if (!source2D)
-      {
-        GameObject gameObject = new GameObject("SoundManager");
-        Object.DontDestroyOnLoad(gameObject);
-        source2D = gameObject.AddComponent<AudioSource>();
-      }
+        source2D = Host.MakeKept<AudioSource>("SoundManager");
       return source2D;
     }
   }

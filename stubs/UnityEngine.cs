@@ -551,6 +551,14 @@ namespace UnityEngine
         Send(behaviour, methodName, args);
     }
 
+    /// <summary>A new object with the component, kept across scenes, as a package's own manager object is.</summary>
+    public static T MakeKept<T>(string name) where T : Component
+    {
+      GameObject gameObject = new GameObject(name);
+      Object.DontDestroyOnLoad(gameObject);
+      return gameObject.AddComponent<T>();
+    }
+
     /// <summary>Destroys every object, kept ones too, for a new run.</summary>
     public static void Reset()
     {
