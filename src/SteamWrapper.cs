@@ -478,8 +478,14 @@ public class SteamWrapper : MonoBehaviour {
 
 		string json = UGCRead();
 
-	    // The downloaded file is the entry text written by FileWrite, parsed back as JSON. An
-	    // empty string from UGCRead reaches this parse too.
+		if(steamState == SteamState.READING_UGC_RESULT_ERROR)
+		{
+			onComplete(false, null);
+			Destroy(gameObject);
+			yield break;
+		}
+
+	    // The downloaded file is the entry text written by FileWrite, parsed back as JSON.
 	    LeaderboardEntry le = JsonUtility.FromJson<LeaderboardEntry>(json);
 
 		onComplete(true, le);
@@ -710,7 +716,8 @@ public class SteamWrapper : MonoBehaviour {
 	{
 		Debug.Log("[" + LeaderboardScoreUploaded_t.k_iCallback + " - LeaderboardScoreUploaded] - " + pCallback.m_bSuccess + " -- " + pCallback.m_hSteamLeaderboard + " -- " + pCallback.m_nScore + " -- " + pCallback.m_bScoreChanged + " -- " + pCallback.m_nGlobalRankNew + " -- " + pCallback.m_nGlobalRankPrevious);
 
-		if(bIOFailure)
+		// The server may refuse the score though the call itself completed.
+		if(bIOFailure || pCallback.m_bSuccess == 0)
 		{
 			steamState = SteamState.UPLOADING_SCORE_ERROR;
 		}
@@ -770,14 +777,22 @@ public class SteamWrapper : MonoBehaviour {
 		}
 	}
 
+	// Both are global Callbacks that reach every live wrapper, so only one waiting for them takes
+	// them; another wrapper's wait on a leaderboard or file call goes on.
 	private void OnUserStatsReceived(UserStatsReceived_t pCallback)
     {
-		steamState = SteamState.RECEIVING_STATS_SUCCESS;
+		if (steamState == SteamState.RECEIVING_STATS)
+		{
+			steamState = SteamState.RECEIVING_STATS_SUCCESS;
+		}
 	}
 
 	private void OnUserStatsStored(UserStatsStored_t pCallback)
 	{
-		steamState = SteamState.STORING_STATS_SUCCESS;
+		if (steamState == SteamState.STORING_STATS)
+		{
+			steamState = SteamState.STORING_STATS_SUCCESS;
+		}
 	}
 
 	private void EnqueueAction(IEnumerator aAction)

@@ -1,8 +1,8 @@
 // Stand-in for Steamworks.NET with the Steam client and its servers, kept in process: the local user
 // and other users' names, int stats and achievements, the leaderboards that a run defines, remote
 // storage files, their shares as UGC and UGC downloads. Calls complete on the next RunCallbacks, as
-// Steam's do; SteamStandIn holds what a run sets (the client off, forced IO failures) and what the
-// calls keep.
+// Steam's do, or once a run's latency has passed; SteamStandIn holds what a run sets (the client off,
+// forced IO failures, latency) and what the calls keep.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -164,7 +164,7 @@ namespace Steamworks
       foreach (KeyValuePair<ulong, object> done in SteamStandIn.completed.ToArray())
       {
         Action<object, bool> deliver;
-        if (SteamStandIn.waiting.TryGetValue(done.Key, out deliver))
+        if (UnityEngine.Time.time >= SteamStandIn.due[done.Key] && SteamStandIn.waiting.TryGetValue(done.Key, out deliver))
         {
           SteamStandIn.waiting.Remove(done.Key);
           SteamStandIn.completed.Remove(done.Key);
@@ -285,7 +285,7 @@ namespace Steamworks
       return index < entries.Count;
     }
 
-    /// <summary>Keep-best changes the user's entry only for a higher score; force-update always.</summary>
+    /// <summary>Keep-best changes the user's entry only for a higher score; force-update always. A trusted board refuses a client's upload.</summary>
     public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
     {
       return SteamStandIn.Call(() =>
@@ -293,12 +293,12 @@ namespace Steamworks
         SteamStandIn.Leaderboard board = SteamStandIn.Board(hSteamLeaderboard);
         LeaderboardEntry_t entry = board.EntryOf(SteamStandIn.localUser);
         int previousRank = entry.m_nGlobalRank;
-        bool changed = previousRank == 0 || eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate || nScore > entry.m_nScore;
+        bool changed = !board.trusted && (previousRank == 0 || eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate || nScore > entry.m_nScore);
         if (changed)
           board.SetScore(SteamStandIn.localUser, nScore);
         return new LeaderboardScoreUploaded_t
         {
-          m_bSuccess = 1,
+          m_bSuccess = (byte)(board.trusted ? 0 : 1),
           m_hSteamLeaderboard = hSteamLeaderboard,
           m_nScore = nScore,
           m_bScoreChanged = (byte)(changed ? 1 : 0),
@@ -394,6 +394,7 @@ namespace Steamworks
     public class Leaderboard
     {
       public string name;
+      public bool trusted;
       public List<LeaderboardEntry_t> entries = new List<LeaderboardEntry_t>();
 
       public LeaderboardEntry_t EntryOf(CSteamID user) { return entries.FirstOrDefault(e => e.m_steamIDUser.m_SteamID == user.m_SteamID); }
@@ -423,6 +424,7 @@ namespace Steamworks
     public static AppId_t appId = new AppId_t { m_AppId = 480 };
     public static Dictionary<ulong, string> personaNames;
     public static HashSet<Type> ioFailures;
+    public static float latency;
     public static Dictionary<string, int> stats, storedStats;
     public static Dictionary<string, bool> achievements, storedAchievements;
     public static List<string> progressIndicated;
@@ -433,6 +435,7 @@ namespace Steamworks
     internal static List<KeyValuePair<Type, Delegate>> listeners;
     internal static List<Action> events;
     internal static Dictionary<ulong, object> completed;
+    internal static Dictionary<ulong, float> due;
     internal static Dictionary<ulong, Action<object, bool>> waiting;
     internal static HashSet<ulong> failed;
     static ulong lastCall;
@@ -445,6 +448,7 @@ namespace Steamworks
       clientRunning = true;
       personaNames = new Dictionary<ulong, string> { { localUser.m_SteamID, "Player" } };
       ioFailures = new HashSet<Type>();
+      latency = 0f;
       stats = new Dictionary<string, int>();
       achievements = new Dictionary<string, bool>();
       storedStats = new Dictionary<string, int>();
@@ -457,6 +461,7 @@ namespace Steamworks
       listeners = new List<KeyValuePair<Type, Delegate>>();
       events = new List<Action>();
       completed = new Dictionary<ulong, object>();
+      due = new Dictionary<ulong, float>();
       waiting = new Dictionary<ulong, Action<object, bool>>();
       failed = new HashSet<ulong>();
     }
@@ -476,10 +481,11 @@ namespace Steamworks
       return index < (ulong)shares.Count && (shares[(int)index].downloaded || !downloaded) ? shares[(int)index] : null;
     }
 
-    /// <summary>A call whose result comes with the next RunCallbacks; a forced IO failure does no work.</summary>
+    /// <summary>A call whose result comes with the first RunCallbacks after the latency; a forced IO failure does no work.</summary>
     internal static SteamAPICall_t Call<T>(Func<T> work)
     {
       lastCall++;
+      due[lastCall] = UnityEngine.Time.time + latency;
       if (ioFailures.Contains(typeof(T)))
       {
         failed.Add(lastCall);

@@ -49,6 +49,7 @@ public class SteamTests : World
   [Theory]
   [InlineData("share")]
   [InlineData("upload")]
+  [InlineData("trusted")]
   [InlineData("board")]
   [InlineData("client")]
   public void UploadScore_ReportsEachFailure(string failure)
@@ -57,6 +58,7 @@ public class SteamTests : World
       SteamStandIn.ioFailures.Add(typeof(RemoteStorageFileShareResult_t));
     if (failure == "upload")
       SteamStandIn.ioFailures.Add(typeof(LeaderboardScoreUploaded_t));
+    board.trusted = failure == "trusted";
     if (failure == "board")
       board.name = "Removed";
     SteamStandIn.clientRunning = failure != "client";
@@ -83,6 +85,12 @@ public class SteamTests : World
 
     Assert.Null(LoadEntries("Track2", out ok));
     Assert.False(ok);
+
+    // Another wrapper's stats event doesn't end the wait on a slower leaderboard call.
+    SteamStandIn.latency = 0.05f;
+    SteamStandIn.achievements["CG_ACH_01"] = false;
+    SteamWrapper.SetAchievement("CG_ACH_01");
+    Assert.Equal(5, LoadEntries("Track1", out ok).Count);
   }
 
   [Fact]
@@ -113,22 +121,24 @@ public class SteamTests : World
   public void DownloadUGC_ParsesTheUploadedEntryBack()
   {
     Upload(640);
+    board.SetScore(new CSteamID(5), 100);
     bool ok;
-    LeaderboardEntry listed = LoadEntries("Track1", out ok)[0];
+    List<LeaderboardEntry> listed = LoadEntries("Track1", out ok);
     List<LeaderboardEntry> downloaded = new List<LeaderboardEntry>();
-    Action download = () =>
+    Action<LeaderboardEntry> download = listedEntry =>
     {
-      SteamWrapper.DownloadUGC(listed, (result, entry) => downloaded.Add(result ? entry : null));
+      SteamWrapper.DownloadUGC(listedEntry, (result, entry) => downloaded.Add(result ? entry : null));
       Host.Run(0.5f);
     };
-    download();
+    download(listed[0]);
+    download(listed[1]);
     SteamStandIn.ioFailures.Add(typeof(RemoteStorageDownloadUGCResult_t));
-    download();
+    download(listed[0]);
 
     Assert.Equal("Track1", downloaded[0].leaderboardId);
     Assert.Equal(640, downloaded[0].score);
     Assert.Equal("Ada", downloaded[0].playerName);
-    Assert.Null(downloaded[1]);
+    Assert.Equal(new LeaderboardEntry[] { null, null }, downloaded.GetRange(1, 2));
   }
 
   [Fact]
