@@ -132,15 +132,10 @@ public class SteamWrapper : MonoBehaviour {
 
 	/// <summary>
 	/// Every wait loop below spins until a handler changes steamState, and those handlers only fire
-	/// from RunCallbacks here. If Init failed, nothing is pumped and the object never times out.
+	/// from RunCallbacks here. If Init failed, nothing is pumped, and the object still times out.
 	/// </summary>
 	private void Update()
 	{
-		if (!isInitialized)
-		{
-			return;
-		}
-
 		// Counts from enable, not from the last callback. After TIME_TO_LIVE seconds the object is
 		// destroyed even mid-request, so onComplete is never called for a request that takes
 		// longer than that.
@@ -149,6 +144,11 @@ public class SteamWrapper : MonoBehaviour {
 		if(timeToLive >= TIME_TO_LIVE)
 		{
 			Destroy(gameObject);
+		}
+
+		if (!isInitialized)
+		{
+			return;
 		}
 
         // Still runs in the frame Destroy was requested, because Unity destroys the object only at
@@ -425,7 +425,7 @@ public class SteamWrapper : MonoBehaviour {
 
 		// Returns the global top entries requested in DownloadLeaderboardEntries; failed reads are
 		// skipped, not reported.
-		for (int i = 0; i <= m_LeaderboardScoresDownloaded.m_cEntryCount; i++)
+		for (int i = 0; i < m_LeaderboardScoresDownloaded.m_cEntryCount; i++)
 		{
 			LeaderboardEntry_t entry;
 
