@@ -61,6 +61,15 @@ public class ArchibaldBehaviour : MonoBehaviour
     UpdateEyebrow(true);
     UpdateEyebrow(false);
   }
+
+  void OnDestroy()
+  {
+    // The eyebrow cycles run on DOTween's own object, so they end here with the character.
+    if (eyebrowLeftSeq != null)
+      eyebrowLeftSeq.Kill();
+    if (eyebrowRightSeq != null)
+      eyebrowRightSeq.Kill();
+  }
   #endregion
 
   #region Methods
@@ -214,6 +223,10 @@ public class ArchibaldBehaviour : MonoBehaviour
     float downTime = Random.Range(0.5f, 1f);
 
     eyebrowSeq = DOTween.Sequence();
+    if (isLeft)
+      eyebrowLeftSeq = eyebrowSeq;
+    else
+      eyebrowRightSeq = eyebrowSeq;
 
     eyebrowSeq.AppendInterval(delay).
     Append(eyebrow.transform.DOLocalMoveY(eyebrowsInitialPosY + 5f, upTime)).

@@ -667,6 +667,8 @@ namespace UnityEngine
           gameObject.transform.parent.children.Remove(gameObject.transform);
         foreach (Transform t in all)
         {
+          foreach (Behaviour behaviour in t.gameObject.components.OfType<Behaviour>().Where(b => b.awoken))
+            Send(behaviour, "OnDestroy");
           objects.Remove(t.gameObject);
           t.gameObject.destroyed = true;
           t.gameObject.components.ForEach(c => c.destroyed = true);
@@ -677,6 +679,8 @@ namespace UnityEngine
         Component component = (Component)obj;
         if (component is Behaviour behaviour && component.gameObject.activeInHierarchy)
           Sleep(behaviour);
+        if (component is Behaviour destroyed && destroyed.awoken)
+          Send(destroyed, "OnDestroy");
         component.gameObject.components.Remove(component);
         component.destroyed = true;
       }
