@@ -677,10 +677,13 @@ namespace UnityEngine
       else
       {
         Component component = (Component)obj;
-        if (component is Behaviour behaviour && component.gameObject.activeInHierarchy)
-          Sleep(behaviour);
-        if (component is Behaviour destroyed && destroyed.awoken)
-          Send(destroyed, "OnDestroy");
+        if (component is Behaviour behaviour)
+        {
+          if (component.gameObject.activeInHierarchy)
+            Sleep(behaviour);
+          if (behaviour.awoken)
+            Send(behaviour, "OnDestroy");
+        }
         component.gameObject.components.Remove(component);
         component.destroyed = true;
       }
