@@ -777,8 +777,8 @@ public class SteamWrapper : MonoBehaviour {
 		}
 	}
 
-	// Both are global Callbacks that reach every live wrapper, so only one waiting for them takes
-	// them; another wrapper's wait on a leaderboard or file call goes on.
+	// Both are global Callbacks that reach every live wrapper, so only a wrapper waiting for stats
+	// takes them; another wrapper's wait on a leaderboard or file call goes on.
 	private void OnUserStatsReceived(UserStatsReceived_t pCallback)
     {
 		if (steamState == SteamState.RECEIVING_STATS)
