@@ -29,7 +29,7 @@ public class GlowButton : MonoBehaviour, IPointerEnterHandler, ISubmitHandler, I
 
 	public static Color ConvertColor(int r, int g, int b, int a)
 	{
-		return new Color((float)r / 255f, (float)g / 255f, (float)b / 255f, (float)a / 255f);
+		return new Color(r / 255f, g / 255f, b / 255f, a / 255f);
 	}
 
 	public void OnSelect(BaseEventData eventData)
@@ -64,7 +64,7 @@ public class GlowButton : MonoBehaviour, IPointerEnterHandler, ISubmitHandler, I
 	{
 		// Hover moves the EventSystem selection, so OnSelect runs and the glow starts on the
 		// hovered button.
-		EventSystem.current.SetSelectedGameObject(base.gameObject);
+		EventSystem.current.SetSelectedGameObject(gameObject);
 		SoundManager.PlaySFX("menu_highlight");
 	}
 
