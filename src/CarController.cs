@@ -22,7 +22,7 @@ public class CarController : MonoBehaviour, IPunObservable
   Transform[] arms;
   AudioSource audioSource;
   IRDSCarControllInput irdsCarControllInput;
-  IRDSCarControllerAI iRDSCarControllerAI;
+  IRDSCarControllerAI irdsCarControllerAI;
 
   float speed;
   float steer;
@@ -48,8 +48,8 @@ public class CarController : MonoBehaviour, IPunObservable
 
     audioSource = GetComponent<AudioSource>();
 
-    iRDSCarControllerAI = GetComponent<IRDSCarControllerAI>();
-    iRDSCarControllerAI.onRaceEnd += OnRaceEnd;
+    irdsCarControllerAI = GetComponent<IRDSCarControllerAI>();
+    irdsCarControllerAI.onRaceEnd += OnRaceEnd;
 
     photonView = GetComponent<PhotonView>();
   }
@@ -58,7 +58,7 @@ public class CarController : MonoBehaviour, IPunObservable
   {
     // Offline, ownership follows the AI controller's player flag. Online, a car is mine only when
     // its id equals the local Photon player ID.
-    isMine = iRDSCarControllerAI.IsPlayer;
+    isMine = irdsCarControllerAI.IsPlayer;
 
     if (UnitySingleton<PlayerDataManager>.instance.playerData.raceType == PlayerData.RaceType.ONLINE)
       isMine = (id == PhotonNetwork.player.ID);
@@ -68,7 +68,7 @@ public class CarController : MonoBehaviour, IPunObservable
   {
     // Local cars read speed and steer from input here. Network cars get them in
     // OnPhotonSerializeView.
-    if (!iRDSCarControllerAI.isNetworkCar)
+    if (!irdsCarControllerAI.isNetworkCar)
     {
       speed = irdsCarControllInput.GetCarSpeed();
       steer = irdsCarControllInput.GetSteerInput();
@@ -77,7 +77,7 @@ public class CarController : MonoBehaviour, IPunObservable
     {
       if (!photonView.isMine)
       {
-        //Lissen network position and rotation and apply it on the local car
+        //Listen to the network position and rotation and apply it on the local car
 
         if (Vector3.Distance(transform.position, position) > 0.1f)
         {
@@ -174,8 +174,8 @@ public class CarController : MonoBehaviour, IPunObservable
   public void SetCarColor(int carColorId)
   {
     ConfigurationController.ColorConfiguration carColor = UnitySingleton<ConfigurationController>.instance.GetColorById(carColorId);
-    Material MeshMaterial = carBody.GetComponent<MeshRenderer>().materials[0];
-    MeshMaterial.color = carColor.color;
+    Material meshMaterial = carBody.GetComponent<MeshRenderer>().materials[0];
+    meshMaterial.color = carColor.color;
   }
 
   #region Photon functions
@@ -212,7 +212,7 @@ public class CarController : MonoBehaviour, IPunObservable
 
   void OnRaceEnd()
   {
-    GameController.instance.OnRaceEnd(id, iRDSCarControllerAI);
+    GameController.instance.OnRaceEnd(id, irdsCarControllerAI);
   }
   #endregion
 }
