@@ -216,7 +216,7 @@ public class OnlineMenuController : MenuController
                 }
 
                 // The localized text must contain a {0} slot for the player count.
-                eventUI.textRoomCount.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue(TEXT_OPEN_RACES_KEY), new string[] { playerCount.ToString() });
+                eventUI.textRoomCount.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue(TEXT_OPEN_RACES_KEY), playerCount);
                 eventUI.textRoomCount.gameObject.SetActive(playerCount > 0);
                 eventUI.textStartEvent.gameObject.SetActive(playerCount == 0);
             }
@@ -421,7 +421,7 @@ public class OnlineMenuController : MenuController
             if (eventConfig.isClassRestricted && !CheckCarClass(playerCarConfig.classType, eventConfig.classType))
             {
                 string message = SmartLocalization.LanguageManager.Instance.GetTextValue(TEXT_CLASS_ERROR_KEY);
-                string messageResult = string.Format(message, new string[] { eventConfig.classType.ToString() });
+                string messageResult = string.Format(message, eventConfig.classType);
 
                 // Event ids map to array slots as id - 1, so the OnlineEventUI children must be
                 // ordered by id starting at 1 (id 3 -> onlineEventsUI[2]).
