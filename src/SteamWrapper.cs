@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 using System;
-using System.IO;
 using System.Text;
 using Steamworks;
 
@@ -228,7 +226,7 @@ public class SteamWrapper : MonoBehaviour {
 			yield return StartCoroutine(StoreStats());
 		}
 
-		Destroy(this.gameObject);
+		Destroy(gameObject);
 	}
 
 	/// <summary>
@@ -269,8 +267,7 @@ public class SteamWrapper : MonoBehaviour {
 	/// </summary>
 	public static void SetAchievement(string achName, Action<bool> onComplete)
 	{
-		bool isProgress = SteamUserStats.SetAchievement(achName);
-		onComplete(isProgress);
+		onComplete(SteamUserStats.SetAchievement(achName));
 	}
 
 	/// <summary>
@@ -607,7 +604,7 @@ public class SteamWrapper : MonoBehaviour {
 	{
 		steamState = SteamState.READING_UGC_RESULT;
 
-		int m_FileSizeInBytes = 0;
+		int fileSizeInBytes = 0;
 		AppId_t AppID;
 		string Name;
 		CSteamID SteamIDOwner;
@@ -617,9 +614,9 @@ public class SteamWrapper : MonoBehaviour {
 		if(m_UGCHandle != (UGCHandle_t)0ul)
 		{
 			bool isRead = SteamRemoteStorage.GetUGCDetails(m_UGCHandle,
-			 	out AppID, out Name, out m_FileSizeInBytes, out SteamIDOwner);
+			 	out AppID, out Name, out fileSizeInBytes, out SteamIDOwner);
 
-			print("GetUGCDetails(m_UGCHandle, out AppID, Name, out FileSizeInBytes, out SteamIDOwner) : " + isRead + " -- " + AppID + " -- " + Name + " -- " + m_FileSizeInBytes + " -- " + SteamIDOwner);
+			print("GetUGCDetails(m_UGCHandle, out AppID, Name, out FileSizeInBytes, out SteamIDOwner) : " + isRead + " -- " + AppID + " -- " + Name + " -- " + fileSizeInBytes + " -- " + SteamIDOwner);
 		}
 		else
 		{
@@ -631,8 +628,8 @@ public class SteamWrapper : MonoBehaviour {
 
 		// The buffer is sized from the reported file size, and only the ret bytes actually read
 		// are decoded, so a short read yields a shorter string, not trailing zeros.
-		byte[] Data = new byte[m_FileSizeInBytes];
-		int ret = SteamRemoteStorage.UGCRead(m_UGCHandle, Data, m_FileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close);
+		byte[] Data = new byte[fileSizeInBytes];
+		int ret = SteamRemoteStorage.UGCRead(m_UGCHandle, Data, fileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close);
 
 		string sJSON = Encoding.UTF8.GetString(Data, 0, ret);
 		print("UGCRead(" + m_UGCHandle + ", Data, m_FileSizeInBytes, 0, EUGCReadAction.k_EUGCRead_Close) - " + ret + " -- " + sJSON);
@@ -650,8 +647,8 @@ public class SteamWrapper : MonoBehaviour {
 		string s = entry.ToString();
 		// Sized by UTF-8 byte count, not character count, so non-ASCII text fits. For example, "é"
 		// is 1 char but 2 bytes.
-		var Data = new byte[System.Text.Encoding.UTF8.GetByteCount(s)];
-		System.Text.Encoding.UTF8.GetBytes(s, 0, s.Length, Data, 0);
+		var Data = new byte[Encoding.UTF8.GetByteCount(s)];
+		Encoding.UTF8.GetBytes(s, 0, s.Length, Data, 0);
 		bool isWriting = SteamRemoteStorage.FileWrite(FILE_NAME, Data, Data.Length);
 		print("FileWrite(" + FILE_NAME + ", Data, " + Data.Length + ") - " + isWriting);
 

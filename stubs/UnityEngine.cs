@@ -713,12 +713,6 @@ namespace UnityEngine.SceneManagement
   }
 }
 
-namespace UnityEngine.Networking
-{
-  // SteamWrapper imports this namespace and uses nothing from it.
-  internal static class Unused { }
-}
-
 namespace UnityEngine.Events
 {
   public delegate void UnityAction();
