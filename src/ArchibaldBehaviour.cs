@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public class ArchibaldBehaviour : MonoBehaviour
 {
-  #region
+  #region Delegates
   public delegate void OnFinishTypewriter();
   #endregion
 
